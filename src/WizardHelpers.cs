@@ -16,14 +16,14 @@ namespace XwaInstallerLib
             WizardPage nextPage = GetNextPage(pages, page);
             WizardPage previousPage = GetPreviousPage(pages, page);
 
-            foreach (WizardPage item in pages)
+            foreach (WizardPage item in pages.Where(t => t != page))
             {
-                if (item != page && GetNextPage(pages, item) == page)
+                if (GetNextPage(pages, item) == page)
                 {
                     item.NextPage = nextPage;
                 }
 
-                if (item != page && GetPreviousPage(pages, item) == page)
+                if (GetPreviousPage(pages, item) == page)
                 {
                     item.PreviousPage = previousPage;
                 }
