@@ -62,9 +62,9 @@ namespace XwaInstallerLib
 
             try
             {
-                // LoadFrom resolves a relative path against the current directory, not against
-                // this assembly's folder.
-                var assembly = Assembly.LoadFrom(assemblyName + ".dll");
+                // The dependencies are looked for beside this assembly, whatever the current
+                // directory is.
+                var assembly = Assembly.LoadFrom(Path.Combine(Path.GetDirectoryName(typeof(Main).Assembly.Location), assemblyName + ".dll"));
                 return assembly;
             }
             catch (FileNotFoundException)

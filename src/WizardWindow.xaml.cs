@@ -1100,8 +1100,9 @@ namespace XwaInstallerLib
             }
 
             // The folder the setup runs from already passes every folder check and requirement, so
-            // the folder pages are bypassed and the information page leads straight to the
-            // components page.
+            // it becomes the destination folder, the folder pages are bypassed and the information
+            // page leads straight to the components page.
+            this.FolderText = folderText;
             this.informationPage.NextPage = this.componentsPage;
             this.componentsPage.PreviousPage = this.informationPage;
 
