@@ -131,51 +131,51 @@ namespace XwaInstallerLib
         {
             if (File.Exists(ModernWizardImageFilePath))
             {
-                var imageBrush1 = Resources["modernwizardimage2"] as ImageBrush;
-                var imageSource1 = new BitmapImage(new Uri(ModernWizardImageFilePath, UriKind.Relative));
-                imageBrush1.ImageSource = imageSource1;
+                var modernWizardImage = Resources["modernwizardimage2"] as ImageBrush;
+                var modernWizardImageSource = new BitmapImage(new Uri(ModernWizardImageFilePath, UriKind.Relative));
+                modernWizardImage.ImageSource = modernWizardImageSource;
                 // Each image source and brush is frozen once it is set, so it can no longer be
                 // changed.
-                imageBrush1.ImageSource.Freeze();
+                modernWizardImage.ImageSource.Freeze();
                 // The viewport is given in absolute pixel units, matching the resource's
                 // ViewportUnits, so the image is drawn at its native size, for example 164x314
                 // pixels for a 164x314 bitmap.
-                imageBrush1.Viewport = new Rect(0, 0, imageSource1.PixelWidth, imageSource1.PixelHeight);
-                imageBrush1.Freeze();
+                modernWizardImage.Viewport = new Rect(0, 0, modernWizardImageSource.PixelWidth, modernWizardImageSource.PixelHeight);
+                modernWizardImage.Freeze();
             }
 
             if (File.Exists(ModernHeaderImageFilePath))
             {
-                var canvas1 = ((((Resources["modernwizardimage"] as VisualBrush).Visual as StackPanel).Children[0]) as Canvas);
-                if (canvas1 != null)
+                var canvasHeader = ((Resources["modernwizardimage"] as VisualBrush).Visual as StackPanel).Children[0] as Canvas;
+                if (canvasHeader != null)
                 {
-                    var imageSource1 = new BitmapImage(new Uri(ModernHeaderImageFilePath, UriKind.Relative));
-                    canvas1.Width = imageSource1.Width;
-                    canvas1.Height = imageSource1.Height;
-                    var imageBrush1 = canvas1.Background as ImageBrush;
-                    if (imageBrush1 != null)
+                    var modernHeaderImageSource = new BitmapImage(new Uri(ModernHeaderImageFilePath, UriKind.Relative));
+                    canvasHeader.Width = modernHeaderImageSource.Width;
+                    canvasHeader.Height = modernHeaderImageSource.Height;
+                    var modernHeaderImage = canvasHeader.Background as ImageBrush;
+                    if (modernHeaderImage != null)
                     {
-                        imageBrush1.ImageSource = imageSource1;
-                        imageBrush1.ImageSource.Freeze();
-                        imageBrush1.Freeze();
+                        modernHeaderImage.ImageSource = modernHeaderImageSource;
+                        modernHeaderImage.ImageSource.Freeze();
+                        modernHeaderImage.Freeze();
                     }
                 }
             }
 
             if (File.Exists(ModernWizardImageFilePath))
             {
-                var canvas1 = ((((Resources["modernwizardimage"] as VisualBrush).Visual as StackPanel).Children[1]) as Canvas);
-                if (canvas1 != null)
+                var canvasWizard = ((Resources["modernwizardimage"] as VisualBrush).Visual as StackPanel).Children[1] as Canvas;
+                if (canvasWizard != null)
                 {
-                    var imageSource1 = new BitmapImage(new Uri(ModernWizardImageFilePath, UriKind.Relative));
-                    canvas1.Width = imageSource1.Width;
-                    canvas1.Height = imageSource1.Height;
-                    var imageBrush1 = canvas1.Background as ImageBrush;
-                    if (imageBrush1 != null)
+                    var modernWizardImageSource = new BitmapImage(new Uri(ModernWizardImageFilePath, UriKind.Relative));
+                    canvasWizard.Width = modernWizardImageSource.Width;
+                    canvasWizard.Height = modernWizardImageSource.Height;
+                    var modernWizardImage = canvasWizard.Background as ImageBrush;
+                    if (modernWizardImage != null)
                     {
-                        imageBrush1.ImageSource = imageSource1;
-                        imageBrush1.ImageSource.Freeze();
-                        imageBrush1.Freeze();
+                        modernWizardImage.ImageSource = modernWizardImageSource;
+                        modernWizardImage.ImageSource.Freeze();
+                        modernWizardImage.Freeze();
                     }
                 }
             }
