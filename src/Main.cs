@@ -64,8 +64,7 @@ namespace XwaInstallerLib
             {
                 // The dependencies are looked for beside this assembly, whatever the current
                 // directory is.
-                var assembly = Assembly.LoadFrom(Path.Combine(Path.GetDirectoryName(typeof(Main).Assembly.Location), assemblyName + ".dll"));
-                return assembly;
+                return Assembly.LoadFrom(Path.Combine(Path.GetDirectoryName(typeof(Main).Assembly.Location), assemblyName + ".dll"));
             }
             catch (FileNotFoundException)
             {
