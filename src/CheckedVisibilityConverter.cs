@@ -26,9 +26,9 @@ namespace XwaInstallerLib
             {
                 return Visibility.Visible;
             }
-            var v = (Visibility) values[0];
-            var b = (bool) values[1];
-            return v == Visibility.Visible && b ? Visibility.Visible : Visibility.Collapsed;
+            var visibility = (Visibility) values[0];
+            var isChecked = (bool) values[1];
+            return visibility == Visibility.Visible && isChecked ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
